@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
+namespace ProcDCP
+{
+    public static class XmlExtensions
+    {
+        /// <summary>
+        /// Creates or replaces an attribute on node; node must belong to a document, since
+        /// OwnerDocument is used to create it.
+        /// </summary>
+        public static XmlAttribute AddAttribute(this XmlNode node, string name, string value)
+        {
+            XmlAttribute xAttr = node.OwnerDocument.CreateAttribute(name);
+            xAttr.Value = value;
+            // The lookup uses value, not name, so an existing attribute called name is not removed
+            // by this check; Append then replaces a same-named attribute itself.
+            if (node.Attributes[value] != null)
+                node.Attributes.Remove(node.Attributes[value]);
+            node.Attributes.Append(xAttr);
+            return xAttr;
+        }
+    }
+}

@@ -537,8 +537,8 @@ namespace ProcDCP
                     // carried in Value instead of an address. A missing Addr throws here.
                     if (addr.Equals("#null"))
                     {
-                        ret.Constant = true;
                         ret.Value = variableX.GetAttribute("ConstValue", "");
+                        ret.Constant = true;
 
 
                     }

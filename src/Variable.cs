@@ -493,7 +493,7 @@ namespace ProcDCP
             if (Constant)
                 return;
 
-            s.Replace(",", ".");
+            s = s.Replace(",", ".");
 
             // Types not listed store the input text as is. Date and time input that fails to parse
             // stores the encoding of DateTime.MinValue.

@@ -18,11 +18,11 @@ namespace ProcDCP
         {
             get
             {
-                // Dimension sizes are summed, so [0..2] and [1..4] give 3 + 4 = 7.
-                int cnt = 0;
+                // Dimension sizes are multiplied, so [0..2] and [1..4] give 3 * 4 = 12.
+                int cnt = 1;
                 foreach (var di in Dimensions)
                 {
-                    cnt += di.Size;
+                    cnt *= di.Size;
                 }
                 return cnt;
             }

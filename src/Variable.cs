@@ -151,13 +151,13 @@ namespace ProcDCP
                 bool changed = false;
                 if (sValue != value) changed = true;
 
+                string oidisp = this.DisplayValue;
                 sValue = value;
 
                 // Notifications fire only when the stored string really changes. ValueChanged is
                 // raised before PropertyChanged("Value").
                 if (changed)
                 {
-                    string oidisp = this.DisplayValue;
                     OnValueChanged(new EventArgs());
                     NotifyPropertyChanged("Value");
                     if (oidisp != this.DisplayValue) NotifyPropertyChanged("DisplayValue");

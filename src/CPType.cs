@@ -160,7 +160,7 @@ namespace ProcDCP
                 case CPTypes.INT:
                     return 2;
                 case CPTypes.SINT:
-                    return 2;
+                    return 1;
                 case CPTypes.WORD:
                     return 2;
                 case CPTypes.UINT:
@@ -173,10 +173,8 @@ namespace ProcDCP
                     return 4;
                 case CPTypes.UDINT:
                     return 4;
-                // DWORD is sized 8 here while UDINT and DINT are 4; array element addresses depend
-                // on this value.
                 case CPTypes.DWORD:
-                    return 8;
+                    return 4;
                 case CPTypes.TIME:
                     return 4;
                 case CPTypes.DATE:

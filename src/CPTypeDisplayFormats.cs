@@ -25,6 +25,7 @@ namespace ProcDCP
                 case CPTypes.UINT:
                 case CPTypes.DINT:
                 case CPTypes.UDINT:
+                case CPTypes.DWORD:
                 case CPTypes.TIME:
                 case CPTypes.DATE:
                 case CPTypes.TIME_OF_DAY:

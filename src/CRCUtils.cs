@@ -20,7 +20,7 @@ namespace ProcDCP
             // A missing file returns 0, which cannot be told apart from a computed CRC of 0.
             if (!File.Exists(fileName)) return 0;
 
-            BinaryReader sr = new BinaryReader(File.Open(fileName, FileMode.Open));
+            BinaryReader sr = new BinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
             // Under this configuration an odd-length file is padded with one zero byte, so a
             // 5-byte file is checked as 6 bytes ending in 0.

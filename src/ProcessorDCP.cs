@@ -759,9 +759,11 @@ namespace ProcDCP
                         // Writes PName into the shared document so GetVariable sees the qualified
                         // name; repeated calls overwrite it for the last variable expanded.
                         xMember.AddAttribute("PName", $"{variable.Name}.{xMember.Attributes["LName"].Value}");
+                        // The member's address is written before GetVariable so its own members are
+                        // built from it; the offset grows by each member's Size.
+                        xMember.AddAttribute("Addr", (variable.Address + offset).ToString("X"));
+                        xMember.AddAttribute("AdrType", "gdlabel");
                         Variable var = GetVariable(xMember as XmlElement, downToLevel, includeTemp);
-                        // The address is set after GetVariable, overriding whatever it parsed, and
-                        // the offset grows by each member's Size.
                         var.Address = variable.Address + offset;
                         offset += UInt32.Parse(xMember.Attributes["Size"].Value);
                         variable.AddMember(var);

@@ -76,8 +76,8 @@ namespace ProcDCP
         {
             get { return sName; }
             set {
-                NotifyPropertyChanged("Name");
                 sName = value;
+                NotifyPropertyChanged("Name");
             }
         }
 
@@ -87,8 +87,8 @@ namespace ProcDCP
             get { return sDisplayName; }
             set
             {
-                NotifyPropertyChanged("DisplayName");
                 sDisplayName = value;
+                NotifyPropertyChanged("DisplayName");
             }
         }
 
@@ -98,8 +98,8 @@ namespace ProcDCP
             get { return uAddress; }
             set
             {
-                NotifyPropertyChanged("Address");
                 uAddress = value;
+                NotifyPropertyChanged("Address");
             }
         }
 
@@ -109,8 +109,8 @@ namespace ProcDCP
             get { return mTask; }
             set
             {
-                NotifyPropertyChanged("Task");
                 mTask = value;
+                NotifyPropertyChanged("Task");
             }
         }
 
@@ -453,6 +453,7 @@ namespace ProcDCP
                     case "DATE":
                     case "TIME":
                     case "UDINT":
+                    case "DWORD":
                         bytes = BitConverter.GetBytes(UInt32.Parse(this.Value)); break;
                     default: return String.Format("{0}#ERROR", radix);
                 }

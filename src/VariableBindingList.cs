@@ -119,6 +119,22 @@ namespace ProcDCP
             base.RemoveItem(index);
         }
 
+        // When replacing an item, move the subscription from the old item to the new one.
+        protected override void SetItem(int index, Variable item)
+        {
+            this.Items[index].PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
+            item.PropertyChanged += new PropertyChangedEventHandler(item_PropertyChanged);
+            base.SetItem(index, item);
+        }
+
+        // When clearing the list, unsubscribe from every item.
+        protected override void ClearItems()
+        {
+            foreach (Variable item in this.Items)
+                item.PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
+            base.ClearItems();
+        }
+
         // Raise the ItemChanged event.
         void OnItemChanged(ItemChangedEventArgs e)
         {
@@ -165,7 +181,7 @@ namespace ProcDCP
             foreach (Variable c in items)
                 this.Items.Add(c);
 
-            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, 0));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         protected override void RemoveSortCore()

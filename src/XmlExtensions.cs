@@ -14,10 +14,8 @@ namespace ProcDCP
         {
             XmlAttribute xAttr = node.OwnerDocument.CreateAttribute(name);
             xAttr.Value = value;
-            // The lookup uses value, not name, so an existing attribute called name is not removed
-            // by this check; Append then replaces a same-named attribute itself.
-            if (node.Attributes[value] != null)
-                node.Attributes.Remove(node.Attributes[value]);
+            if (node.Attributes[name] != null)
+                node.Attributes.Remove(node.Attributes[name]);
             node.Attributes.Append(xAttr);
             return xAttr;
         }

@@ -14,6 +14,14 @@ namespace ProcDCP.Tests
 
             Assert.Equal(0x4B37, CRCUtils.CalculateMemoryCRC(check, 0, check.Length));
             Assert.Equal(0, CRCUtils.CalculateCRC(Path.Combine(AppContext.BaseDirectory, "missing.xcp")));
+
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, check);
+            using (FileStream held = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(0x4B37, CRCUtils.CalculateCRC(file));
+            }
+            File.Delete(file);
         }
     }
 }

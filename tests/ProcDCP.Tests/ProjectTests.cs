@@ -25,7 +25,7 @@ namespace ProcDCP.Tests
     <OBJ ObjType='VAR' PName='CUBE' LName='CUBE' PType='?ARRAY?1' TypeStatus='array' ArrayBaseP='$DEFAULT.INT' Addr='0100' AdrType='gdlabel' Size='24'>
       <DIMENSIONS><LEVEL LoBound='1' UpBound='2' /><LEVEL LoBound='0' UpBound='2' /><LEVEL LoBound='0' UpBound='1' /></DIMENSIONS>
     </OBJ>
-    <OBJ ObjType='VAR' PName='AXES' LName='AXES' PType='?ARRAY?2' TypeStatus='array' ArrayBaseP='AXIS' Addr='0200' AdrType='gdlabel' Size='12'>
+    <OBJ ObjType='VAR' PName='AXES' LName='AXES' PType='?ARRAY?2' TypeStatus='array' ArrayBaseP='AXIS' Addr='0200' AdrType='gdlabel' Size='20'>
       <DIMENSIONS><LEVEL LoBound='0' UpBound='1' /></DIMENSIONS>
     </OBJ>
     <OBJ ObjType='VAR' PName='BLOCK' LName='BLOCK' PType='BLOCK_T' CAddr='0300' CAdrType='gdlabel' Size='4' VFlags='1000000'>
@@ -33,7 +33,8 @@ namespace ProcDCP.Tests
       <OBJ PName='BLOCK.?T1' LName='?T1' PType='$DEFAULT.INT' Addr='0302' AdrType='gdlabel' Size='2' />
     </OBJ>
     <TYPE_DESCR PName='AXIS'>
-      <OBJ Size='6'><OBJ LName='POS' PType='$DEFAULT.REAL' Size='4' /><OBJ LName='ON' PType='$DEFAULT.BOOL' Size='2' /></OBJ>
+      <OBJ Size='10'><OBJ LName='POS' PType='$DEFAULT.REAL' Size='4' /><OBJ LName='ON' PType='$DEFAULT.BOOL' Size='2' />
+        <OBJ LName='V' PType='?ARRAY?3' TypeStatus='array' ArrayBaseP='$DEFAULT.INT' Size='4'><DIMENSIONS><LEVEL LoBound='0' UpBound='1' /></DIMENSIONS></OBJ></OBJ>
     </TYPE_DESCR>
   </DATA_MAP>
 </TARGET></CPDEV>";
@@ -155,11 +156,24 @@ namespace ProcDCP.Tests
         [Fact]
         public void BuildsArraysInPlaceAndStructsFromTypeDescr()
         {
-            var globals = OpenWritten().GetGlobals(1).ToList();
+            var globals = OpenWritten().GetGlobals(2).ToList();
 
             Assert.Equal(0x10Cu, Find(globals, "CUBE[2]").Address);
             Assert.Equal(0x116u, Find(globals, "CUBE[2][2][1]").Address);
-            Assert.Equal(0x20Au, Find(globals, "AXES[1].ON").Address);
+            Assert.Equal(0x20Eu, Find(globals, "AXES[1].ON").Address);
+            Assert.Equal(0x212u, Find(globals, "AXES[1].V[1]").Address);
+        }
+
+        [Fact]
+        public void AddAttributeReplacesOnlyTheNamedAttribute()
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<OBJ Addr='0010' PName='X' />");
+
+            doc.DocumentElement.AddAttribute("PName", "Addr");
+
+            Assert.Equal("0010", doc.DocumentElement.GetAttribute("Addr"));
+            Assert.Equal("Addr", doc.DocumentElement.GetAttribute("PName"));
         }
 
         [Fact]

@@ -98,6 +98,7 @@ namespace ProcDCP.Tests
             Assert.Equal(CPTypes.INT, (CPTypes)type);
             Assert.True(type == new CPType("INT"));
             Assert.Equal(2, type.SizeOf());
+            Assert.Equal(new[] { 1, 4 }, new[] { CPType.Parse("SINT").SizeOf(), CPType.Parse("DWORD").SizeOf() });
             Assert.Equal("$DPPTR", CPType.Parse("$DPPTR").ToString());
             Assert.Equal("OTHER", CPType.Parse("bool").ToString());
             Assert.True(new CPType(CPTypes.BOOL).IsBOOL);

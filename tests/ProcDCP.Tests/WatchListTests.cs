@@ -36,6 +36,12 @@ namespace ProcDCP.Tests
             Assert.Equal(1, valueChanges);
             Assert.Equal(new[] { "Value", "DisplayValue" }, properties);
             Assert.Equal(new[] { 1, 1 }, indexes);
+
+            Variable c = new Variable("PROG.C", "INT", 9);
+            list[1] = c;
+            b.Value = "6";
+            c.Value = "7";
+            Assert.Equal(new[] { 1, 1, 1, 1 }, indexes);
         }
 
         [Fact]
@@ -48,7 +54,10 @@ namespace ProcDCP.Tests
             Assert.Null(list.FindByName("Var3", true));
             Assert.Same(list[2], list.FindByAddress(2));
 
+            List<ListChangedType> changes = new List<ListChangedType>();
+            list.ListChanged += (s, e) => changes.Add(e.ListChangedType);
             ((IBindingList)list).ApplySort(null, ListSortDirection.Ascending);
+            Assert.Equal(new[] { ListChangedType.Reset }, changes);
             Assert.Equal(new[] { "Var1", "Var2", "Var10" }, list.Select(v => v.ShortName));
             ((IBindingList)list).ApplySort(null, ListSortDirection.Descending);
             Assert.Equal(new[] { "Var10", "Var2", "Var1" }, list.Select(v => v.ShortName));

@@ -151,7 +151,7 @@ namespace ProcDCP
                 bool changed = false;
                 if (sValue != value) changed = true;
 
-                string oidisp = this.DisplayValue;
+                string oldDisplayValue = this.DisplayValue;
                 sValue = value;
 
                 // Notifications fire only when the stored string really changes. ValueChanged is
@@ -160,7 +160,7 @@ namespace ProcDCP
                 {
                     OnValueChanged(new EventArgs());
                     NotifyPropertyChanged("Value");
-                    if (oidisp != this.DisplayValue) NotifyPropertyChanged("DisplayValue");
+                    if (oldDisplayValue != this.DisplayValue) NotifyPropertyChanged("DisplayValue");
                 }
             }
         }

@@ -489,7 +489,7 @@ namespace ProcDCP
 
             string typeStatus = variableX.GetAttribute("TypeStatus");
 
-            bool? isArray = false;
+            bool isArray = false;
             // An element counts as an array either by TypeStatus="array" or by a PType containing
             // "?ARRAY?"; the choice decides whether a VariableArray is created.
             if (!String.IsNullOrEmpty(typeStatus) && typeStatus.Equals("array"))
@@ -501,7 +501,7 @@ namespace ProcDCP
                     isArray = true;
             }
 
-            if (isArray.Value)
+            if (isArray)
             {
                 ret = new VariableArray();
             }
@@ -598,7 +598,7 @@ namespace ProcDCP
                         {
                             // Without a global TYPE entry, array bounds and base type come from
                             // the element itself.
-                            if (isArray.Value)
+                            if (isArray)
                             {
                                 VariableArray var = ret as VariableArray;
                                 var.BaseType = variableX.Attributes["ArrayBaseP"].Value;

@@ -122,7 +122,7 @@ namespace ProcDCP
 
         public CPType(string Value)
         {
-            eType = (CPTypes)CPType.Parse(Value);
+            eType = CPType.Parse(Value);
         }
 
         public CPType(CPTypes nType)

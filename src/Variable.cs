@@ -461,17 +461,17 @@ namespace ProcDCP
                 switch (this.Size)
                 {
                     case 1:
-                        intStr = Convert.ToString((int)(bytes[0]), radix); break;
+                        intStr = Convert.ToString(bytes[0], radix); break;
                     case 2:
-                        intStr = Convert.ToString((int)(BitConverter.ToUInt16(bytes, 0)), radix); break;
+                        intStr = Convert.ToString(BitConverter.ToUInt16(bytes, 0), radix); break;
                     case 4:
-                        intStr = Convert.ToString((long)(BitConverter.ToUInt32(bytes, 0)), radix); break;
+                        intStr = Convert.ToString(BitConverter.ToUInt32(bytes, 0), radix); break;
                     case 8:
                         uint hi = BitConverter.ToUInt32(bytes, 0);
                         uint lo = BitConverter.ToUInt32(bytes, 4);
                         intStr = String.Format("{0}{1}",
-                            Convert.ToString((long)hi, radix),
-                            Convert.ToString((long)lo, radix));
+                            Convert.ToString(hi, radix),
+                            Convert.ToString(lo, radix));
                         break;
                     default: throw new FormatException();
                 }
